@@ -1,7 +1,6 @@
 using System;
 using VALRELIO.Runtime.Common.Logging;
 using VALRELIO.Runtime.Common.Context;
-using VALRELIO.Runtime.Common.Tracing;
 using VALRELIO.Services.Identification.Context;
 
 namespace VALRELIO.Services.Identification

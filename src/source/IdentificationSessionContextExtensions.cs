@@ -1,7 +1,7 @@
-using VALRELIO.Runtime.Common.Context;
-
 namespace VALRELIO.Services.Identification.Context
 {
+    using VALRELIO.Runtime.Common.Context;
+
     /// <summary>
     /// 用户会话和资料库会话扩展
     /// </summary>

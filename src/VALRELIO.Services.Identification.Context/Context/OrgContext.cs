@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using VALRELIO.Services.Identification.Utils;
 using System.Runtime.Serialization.Formatters.Binary;
 using VALRELIO.Runtime.Common.Logging;
 
@@ -11,7 +10,7 @@ namespace VALRELIO.Services.Identification.Context
     /// </summary>
     public class OrgContext
     {
-        internal const string USER_ORG_CONTEXT_LOADER_CLASS = "VALRELIO.Org.Service.OrgContextInitListener.OrgContextInit, VALRELIO.Org.Service.OrgContextInitListener ";
+        internal const string USER_ORG_CONTEXT_LOADER_CLASS = "VALRELIO.Org.Service.OrgContextInitListener.OrgContextInit, VALRELIO.Org.Service.OrgContextInitListener";
         static IOrgContextLoader _orgContextLoader = null;
 
         public long UserID { get; set; }

@@ -11,8 +11,6 @@ using System.Globalization;
 
 using VALRELIO.Runtime.Common.Context;
 using VALRELIO.Runtime.Common.Logging;
-using VALRELIO.Runtime.Common.DataAccess.Provider;
-using VALRELIO.Runtime.Common.DataAccess.Criterion;
 using VALRELIO.Runtime.Config;
 using VALRELIO.Services.Identification.Context;
 
