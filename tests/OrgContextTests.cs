@@ -20,6 +20,7 @@ namespace VALRELIO.Services.Identification.Tests
             Assert.Equal(1033, context.LangID);
             Assert.Equal("D03", context.UserOrgContext.DeptId);
             Assert.Equal("Head Office/Research/Platform", context.UserOrgContext.DeptFullName);
+            Assert.Equal(DateTimeKind.Utc, context.UserOrgContext.LastUpdateTime.Kind);
         }
 
         [Fact]
@@ -40,6 +41,7 @@ namespace VALRELIO.Services.Identification.Tests
 
                 Assert.Equal("Platform Team", context.UserOrgContext.DeptName);
                 Assert.Equal("Head Office/Research/Platform Team", SessionContext.Current.UserOrgContext.DeptFullName);
+                Assert.Equal(DateTimeKind.Utc, context.UserOrgContext.LastUpdateTime.Kind);
             }
             finally
             {
@@ -83,6 +85,7 @@ namespace VALRELIO.Services.Identification.Tests
             Assert.Equal(new[] { "sales", "root" }, inheritance.CrossDeptItems.Select(i => i.ObjectId));
 
             var approver = inheritance.GetRoleInheritanceItem("approver");
+            Assert.Same(approver, inheritance.GetRoleInheritanceItems("approver").GetItem("approver"));
             Assert.Equal(OrgObjectType.RoleGroup, approver.ParentItem.ObjType);
             Assert.Equal(new[] { "finance", "office" }, approver.ParentItems.Select(i => i.ObjectId));
             Assert.Equal(new[] { "approver", "auditor" }, inheritance.GetRoleGroupInheritanceItem("finance").ChildItems.Select(i => i.ObjectId));

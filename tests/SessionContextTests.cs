@@ -29,6 +29,9 @@ namespace VALRELIO.Services.Identification.Tests
                 "PriorityListener.ContextLoaded:carol"
             }, RecordingListener.Calls);
             Assert.Contains(LogRecorder.Lines, line => line.Contains("RegisterListener exception") && line.Contains("Missing.Listener"));
+
+            var unknownCulture = SessionContext.Initial(new BasicUserToken { UserCode = "carol", LangID = 12345 });
+            Assert.Equal(2052, unknownCulture.LangID);
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace VALRELIO.Services.Identification
                     {
                         var dbid = org.UserID;
                     }
-                    org.LastUpdateTime = DateTime.Now;
+                    org.LastUpdateTime = DateTime.UtcNow;
                     context.InitSetUserName(org.UserName);
                     context.InitSetUserID(org.UserID.ToString());
                     context.InitSetUserOrgContext(org);

@@ -160,7 +160,7 @@ namespace VALRELIO.Services.Identification.Context
                         var rg = GetRoleGroupItems(roleInfoItem.RolrGroupId, items);
                         item.ParentItem = rg;
                         item.ParentItem.childItems.Add(item);
-                        items.items.Add(roleInfoItem.RoleId, rg);
+                        items.items.Add(roleInfoItem.RoleId, item);
                     }
                     roleItems.Add(roleInfoItem.RoleId, item);
                     roleInheritancedict.Add(roleInfoItem.RoleId, items);

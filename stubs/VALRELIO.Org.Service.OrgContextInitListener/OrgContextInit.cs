@@ -28,7 +28,7 @@ namespace VALRELIO.Org.Service.OrgContextInitListener
 
         public bool NeedUpdate(long userID, DateTime lastUpdateUtcTime)
         {
-            return File.GetLastWriteTime(DataFile) > lastUpdateUtcTime;
+            return File.GetLastWriteTimeUtc(DataFile) > lastUpdateUtcTime;
         }
 
         public long GetUserIdByUserCode(string userCode)

@@ -1,4 +1,5 @@
 // Stand-in for the VALRELIO platform runtime: only the members this library calls.
+using System.Collections.Concurrent;
 using System.Runtime.Caching;
 
 namespace VALRELIO.Runtime.Common.Cache
@@ -10,25 +11,34 @@ namespace VALRELIO.Runtime.Common.Cache
     }
 
     /// <summary>
-    /// 进程内缓存：每个名称的缓存都是 MemoryCache.Default
+    /// 进程内缓存：每个名称一个 MemoryCache
     /// </summary>
     public static class CacheFactory
     {
+        private static readonly ConcurrentDictionary<string, ICache> _caches = new ConcurrentDictionary<string, ICache>();
+
         public static ICache GetInstance(string cacheName)
         {
-            return new MemoryCacheStore();
+            return _caches.GetOrAdd(cacheName, name => new MemoryCacheStore(new MemoryCache(name)));
         }
 
         private class MemoryCacheStore : ICache
         {
+            private readonly MemoryCache _cache;
+
+            public MemoryCacheStore(MemoryCache cache)
+            {
+                _cache = cache;
+            }
+
             public bool Contains(string key)
             {
-                return MemoryCache.Default.Contains(key);
+                return _cache.Contains(key);
             }
 
             public void Remove(string key)
             {
-                MemoryCache.Default.Remove(key);
+                _cache.Remove(key);
             }
         }
     }

@@ -69,9 +69,15 @@ namespace VALRELIO.Services.Identification
             _userPreference = new CurrentUserPreferenceSection(_preferences);
 
             int verifiedLangID = 2052;
-            if (langID > 0 && (CultureInfo.GetCultureInfo(langID) != null))
+            try
             {
-                verifiedLangID = langID;
+                if (langID > 0 && (CultureInfo.GetCultureInfo(langID) != null))
+                {
+                    verifiedLangID = langID;
+                }
+            }
+            catch (CultureNotFoundException)
+            {
             }
 
             string remoteAddress = null;
@@ -181,7 +187,7 @@ namespace VALRELIO.Services.Identification
                         OrgContext orgCtx = OrgContext.OrgContextLoader.LoadUserOrgContext(this.UserCode);
                         if (orgCtx != null)
                         {
-                            orgCtx.LastUpdateTime = DateTime.Now;
+                            orgCtx.LastUpdateTime = DateTime.UtcNow;
                             InitSetUserName(orgCtx.UserName);
                             InitSetUserID(orgCtx.UserID.ToString());
                             InitSetUserOrgContext(orgCtx);
@@ -442,7 +448,7 @@ namespace VALRELIO.Services.Identification
                 return;
             }
 
-            var cache = GetCache();
+            var cache = System.Runtime.Caching.MemoryCache.Default;
             if (cache.Contains(contextKey))
             {
                 cache.Remove(contextKey);
