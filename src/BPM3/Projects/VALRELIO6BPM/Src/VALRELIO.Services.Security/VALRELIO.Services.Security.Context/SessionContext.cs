@@ -94,7 +94,6 @@ namespace VALRELIO.Services.Identification
             _internalContext.LangID = verifiedLangID;
             _internalContext.UserCode = userCode;
             _internalContext.UserName = userName ?? "";
-            _internalContext.UserName = userName ?? "";
             _internalContext.SetValue("UserID", userID ?? "");
             _internalContext.SetValue("LoginTime", DateTime.Now);
             _internalContext.SetValue("UserHostAddress", remoteAddress);
